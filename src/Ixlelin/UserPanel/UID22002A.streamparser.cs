@@ -261,6 +261,7 @@ namespace Ixlelin.UserPanel {
 
 		public override void OnInit(HttpContext objHttpContext) {
 			UID_CODE					= "UID22002A";
+			objUID22002ABB.UID_CODE		= UID_CODE;
 			
 			objXStatus.OnInit(objHttpContext);
 			objXStatus["ZZXUID_CODE"]	= UID_CODE;
