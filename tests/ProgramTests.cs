@@ -126,7 +126,8 @@ public class ProgramTests : IDisposable {
 	public void Preview_OpensTheDocumentAndItsViewer() {
 		String	aFile		= Regex.Match(Post("ZZEventStatus", "PREVIEW"), "llViewer\\('','UID22002A','(.+?)'\\)").Groups[1].Value;
 		String	aDocument	= new WebClient().DownloadString(Url + "PrintableDocument.ashx?Txt_FileURL=" + aFile);
-		foreach(String aPart in new String[] { "<th>PARTBLM.ITEM_NAME01</th><td>Part 01</td>", "<th>PROJTBM.PROJ_NAME01</th><td>Test project</td>", "<th>Item Name</th>", "<td>Part 21</td>" }) {
+		foreach(String aPart in new String[] { "<th>PARTBLM.ITEM_NAME01</th><td>Part 01</td>", "<th>PROJTBM.PROJ_NAME01</th><td>Test project</td>", "<th>Item Name</th>", "<td>Part 21</td>",
+												"<th>Variables.ZZDATE_TIME</th><td>" + DateTime.Now.ToString("yyyy-MM-dd HH:") }) {
 			Assert.Contains(aPart, aDocument);
 		}
 		Assert.Contains("<iframe src=\"PrintableDocument.ashx?", Post("ZZEventStatus", "PREVIEW", "lnk_FILE_Viewer", "Y"));

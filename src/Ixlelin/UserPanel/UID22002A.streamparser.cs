@@ -199,7 +199,7 @@ namespace Ixlelin.UserPanel {
 				xFuns["BTN_ATVT_CODE"]	= "javascript";
 				xFuns["STAGEU_STATUS"]	= "";
 				xFuns["STATUS_CODE"]	= "";
-				xFuns["XEVENT_CODE"]	= "window.open('../UPl/PrintableDocument.ashx?Txt_LOGON_CACHE=" + objXDataCache.LOGON_CACHE + "&Txt_UID_CODE=" + UID_CODE + "&l=" + ZZGeneral.XUrlEncode(LOGON_LANG) + "&d=NIX&lnk_DefaultPrintableDocument=xls');";
+				xFuns["XEVENT_CODE"]	= "window.open('../UPl/PrintableDocument.ashx?Txt_LOGON_CACHE=" + objXDataCache.LOGON_CACHE + "&Txt_UID_CODE=" + UID_CODE + "&l=" + ZZGeneral.XUrlEncode(LOGON_LANG) + "&d=" + DbName + "&lnk_DefaultPrintableDocument=xls');";
 				xFuns["MESSAGE_ID"]		="";
 				xFuns["STAGE_CODE"]		= "";
 				xFuns["BTN_HK_CODE"]	= "";
@@ -639,7 +639,7 @@ namespace Ixlelin.UserPanel {
 
 				oWebDocViewer.FileUrl	= "PrintableDocument.ashx?Txt_LOGON_CACHE=" + objWebHideBox.Text 
 										+ "&Txt_UID_CODE=UID22002A&Txt_FileURL=" + Ixlelin.Framework.Util.ZZGeneral.XUrlEncode(ZZFILE_Url) 
-										+ "&Txt_LOGON_LANG=" + LOGON_LANG;
+										+ "&Txt_LOGON_LANG=" + Ixlelin.Framework.Util.ZZGeneral.XUrlEncode(LOGON_LANG);
 
 				oWebDocViewer.Render(objTextWriter);
 
@@ -675,6 +675,6 @@ namespace Ixlelin.UserPanel {
 		}
 
 			
-		private static Dictionary<String, Dot.StreamObject.VContexts>	oData	= new  Dictionary<String, Dot.StreamObject.VContexts>();
+		private static System.Collections.Concurrent.ConcurrentDictionary<String, Dot.StreamObject.VContexts>	oData	= new  System.Collections.Concurrent.ConcurrentDictionary<String, Dot.StreamObject.VContexts>();
 	}
 }

@@ -126,7 +126,7 @@ namespace Ixlelin.UserPanel
 			_WXFLite.Variable("Variables.ZZCOMP_CODE", _Captions.Caption("lbl_ZZCOMP_CODE"));
 			_WXFLite.Variable("Variables.ZZUID_CODE", "UID22002A");
 			_WXFLite.Variable("Variables.ZZLOGON_ID", ZZLOGON_ID);
-			_WXFLite.Variable("Variables.ZZDATE_TIME", System.DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss"));
+			_WXFLite.Variable("Variables.ZZDATE_TIME", System.DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 			_WXFLite.Variable("Variables.ZZUID_TITLE", _Captions.Caption("lbl_UID22002A"));
 			_WXFLite.Variable("Variables.ZZCONTINUE", _Captions.Caption("lbl_ZZCONTINUE"));
 			_WXFLite.Variable("Variables.ZZFINISH", _Captions.Caption("lbl_ZZFINISH"));
