@@ -83,11 +83,7 @@ namespace Ixlelin.UserPanel {
 			}
 			
 			if(System.IO.File.Exists(aPrintableXML)) {
-				System.Text.StringBuilder	zArg	= new System.Text.StringBuilder();
-				if(System.IO.File.Exists(aPrintableXML)) {
-					zArg.Append(ZZGeneral.ReadStream(aPrintableXML));
-				}  
-				Dot.StreamObject.VContexts	aArg	= new VContexts(zArg.ToString());
+				Dot.StreamObject.VContexts	aArg	= new VContexts(ZZGeneral.ReadStream(aPrintableXML));
 				String aVar								= aArg.getValue("DefaultPrintableDocument");
 
 				String aFileName							= "";
@@ -218,8 +214,6 @@ namespace Ixlelin.UserPanel {
 		}
 
 		public override void OnCancel() {
-			String	aLOGON_CACHE	= objWebHideBox.Text; 
-
 			ZZVIEW_STATUS_CODE		= ZZEventStatus;
 		}
 		
@@ -408,7 +402,7 @@ namespace Ixlelin.UserPanel {
 							String	aPATH 				= DbName + "_COLUMN_" + aPATH_COLUMN_NAME;
 
 							if(oData.ContainsKey(aPATH)) {
-								VContexts	rowSource	= (VContexts)oData[aPATH];
+								VContexts	rowSource	= oData[aPATH];
 								aCOLUMN_TP_CODE 		= rowSource.getValue("COLUMN_TP_CODE");
 								aDECIMAL_POINT 			= rowSource.getInteger("DECIMAL_POINT");
 							} else {

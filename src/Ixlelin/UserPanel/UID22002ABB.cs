@@ -199,10 +199,8 @@ namespace Ixlelin.UserPanel
 			_Captions.ZZLiveBlock = ZZLiveBlock;
 
 			// ここから wxf で定義する.
-			foreach ( AttributeMapping parAttsn in objZZQLite.AttributeMappings )
+			foreach ( AttributeMapping parAtts in objZZQLite.AttributeMappings )
 			{
-				AttributeMapping parAtts  = parAttsn;
-
 				// (005) キャプションの解決
 				parAtts.Caption = _Captions.Caption(UID_CODE, parAtts.Caption);
 
