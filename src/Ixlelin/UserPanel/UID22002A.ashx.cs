@@ -387,7 +387,7 @@ namespace Ixlelin.UserPanel {
 
 							String	aOPT_CODE			= rowUPRGDTM.getValue("OPT_CODE");
 
-							Boolean	aCOLUMN_NULLABLE	= !rowUPRGDTM.getBoolean("COLUMN_NULLABLE");
+							Boolean	aCOMPULSORY			= !rowUPRGDTM.getBoolean("COLUMN_NULLABLE");
 							Boolean	aLINE_REVEAL		= rowUPRGDTM.getBoolean("LINE_REVEAL");
 							Boolean	aNEW_LINE			= rowUPRGDTM.getBoolean("NEW_LINE");
 							
@@ -443,7 +443,7 @@ namespace Ixlelin.UserPanel {
 								objDateFmWebTextBox.Height		= aCOLUMN_HEIGHT;
 								objDateFmWebTextBox.Decimal_Point= aDECIMAL_POINT;
 								objDateFmWebTextBox.STATUS_CODE	= aSTAGEU_STATUS;
-								objDateFmWebTextBox.Compulsory	= aCOLUMN_NULLABLE;
+								objDateFmWebTextBox.Compulsory	= aCOMPULSORY;
 								objDateFmWebTextBox.Caption		= oZZCaptions.Caption(UID_CODE, aLABEL_ID);
 								objDateFmWebTextBox.COLSPAN		= aCOLSPAN;
 								objDateFmWebTextBox.ROWSPAN		= aROWSPAN;
@@ -460,7 +460,7 @@ namespace Ixlelin.UserPanel {
 									objDateToWebTextBox.Height		= aCOLUMN_HEIGHT;
 									objDateToWebTextBox.Decimal_Point= aDECIMAL_POINT;
 									objDateToWebTextBox.STATUS_CODE	= aSTAGEU_STATUS;
-									objDateToWebTextBox.Compulsory	= aCOLUMN_NULLABLE;
+									objDateToWebTextBox.Compulsory	= aCOMPULSORY;
 									objDateToWebTextBox.Caption		= oZZCaptions.Caption(UID_CODE, aLABEL_ID);
 									objDateToWebTextBox.COLSPAN		= aCOLSPAN;
 									objDateToWebTextBox.ROWSPAN		= aROWSPAN;
@@ -477,7 +477,7 @@ namespace Ixlelin.UserPanel {
 								objDigitWebTextBox.Height			= aCOLUMN_HEIGHT;
 								objDigitWebTextBox.Decimal_Point	= aDECIMAL_POINT;
 								objDigitWebTextBox.STATUS_CODE		= aSTAGEU_STATUS;
-								objDigitWebTextBox.Compulsory		= aCOLUMN_NULLABLE;
+								objDigitWebTextBox.Compulsory		= aCOMPULSORY;
 								objDigitWebTextBox.Caption			= oZZCaptions.Caption(UID_CODE, aLABEL_ID);
 								objDigitWebTextBox.COLSPAN			= aCOLSPAN;
 								objDigitWebTextBox.ROWSPAN			= aROWSPAN;
@@ -492,7 +492,7 @@ namespace Ixlelin.UserPanel {
 								objBoolWebTextBox.Length			= 8;
 								objBoolWebTextBox.Height			= aCOLUMN_HEIGHT;
 								objBoolWebTextBox.STATUS_CODE		= aSTAGEU_STATUS;
-								objBoolWebTextBox.Compulsory		= aCOLUMN_NULLABLE;
+								objBoolWebTextBox.Compulsory		= aCOMPULSORY;
 								objBoolWebTextBox.Caption			= oZZCaptions.Caption(UID_CODE, aLABEL_ID);
 								objBoolWebTextBox.COLSPAN			= aCOLSPAN;
 								objBoolWebTextBox.ROWSPAN			= aROWSPAN;
@@ -508,7 +508,7 @@ namespace Ixlelin.UserPanel {
 								objOptWebTextBox.Height				= aCOLUMN_HEIGHT;
 								objOptWebTextBox.Decimal_Point		= aDECIMAL_POINT;
 								objOptWebTextBox.STATUS_CODE		= aSTAGEU_STATUS;
-								objOptWebTextBox.Compulsory			= aCOLUMN_NULLABLE;
+								objOptWebTextBox.Compulsory			= aCOMPULSORY;
 								objOptWebTextBox.Caption			= oZZCaptions.Caption(UID_CODE, aLABEL_ID);
 								objOptWebTextBox.COLSPAN			= 4;
 								objOptWebTextBox.ROWSPAN			= aROWSPAN;
@@ -530,7 +530,7 @@ namespace Ixlelin.UserPanel {
 								objWebTextBox.Height				= aCOLUMN_HEIGHT;
 								objWebTextBox.Decimal_Point			= aDECIMAL_POINT;
 								objWebTextBox.STATUS_CODE			= aSTAGEU_STATUS;
-								objWebTextBox.Compulsory			= aCOLUMN_NULLABLE;
+								objWebTextBox.Compulsory			= aCOMPULSORY;
 								objWebTextBox.Caption				= oZZCaptions.Caption(UID_CODE, aLABEL_ID);
 								objWebTextBox.COLSPAN				= 4;
 								objWebTextBox.ROWSPAN				= aROWSPAN;
